@@ -1,0 +1,63 @@
+using MilaBex.Foundation.Core.RuleExpressions;
+using Sitecore;
+using Sitecore.Mvc.Presentation;
+using Sitecore.Rules;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace MilaBex.Foundation.Core.Fetchers
+{
+    using Sitecore.Diagnostics;
+
+    public class SearchModelFetcher : ISearchModelFetcher
+    {
+        /// <summary>
+        /// An explicit SearchModel field value wins. Otherwise the first rule in
+        /// SearchModelDefinition that matches and has actions decides. Returns null when neither
+        /// gives a model.
+        /// </summary>
+        public string GetSearchModel()
+        {
+            // Throws when there is no rendering context.
+            string datasourceID = RenderingContext.CurrentOrNull.Rendering.DataSource;
+            var datasourceItem = Context.Database.GetItem(datasourceID);
+            if (datasourceItem == null)
+            {
+                // A missing or unresolvable datasource falls back to the context item.
+                datasourceItem = Context.Item;
+            }
+
+            if (datasourceItem != null)
+            {
+                if (datasourceItem.Fields["SearchModel"] != null && !string.IsNullOrEmpty(datasourceItem.Fields["SearchModel"].Value))
+                {
+                    return datasourceItem.Fields["SearchModel"].Value;
+                }
+                if (datasourceItem.Fields["SearchModelDefinition"] != null)
+                {
+                    string rule = datasourceItem.Fields["SearchModelDefinition"].Value;
+                    if (string.IsNullOrEmpty(rule)) return null;
+                    // The field must hold rule XML; malformed XML throws.
+                    RuleList<RuleContext> rules = RuleFactory.ParseRules<RuleContext>(datasourceItem.Database, XElement.Parse(rule));
+                    var ruleContext = new RuleContext
+                    {
+                        Item = datasourceItem
+                    };
+                    foreach (Rule<RuleContext> r in rules.Rules)
+                    {
+
+                        if (r.Evaluate(ruleContext) && r.Actions.Any())
+                        {
+                            // Only the first action is used. If it is of another type the cast
+                            // gives null and the next line throws.
+                            var action = r.Actions.First() as SetSearchModelAction<RuleContext>;
+                            return action.Model;
+                        }
+                    }
+                }
+
+            }
+            return null;
+        }
+    }
+}
