@@ -617,6 +617,7 @@ namespace MilaBex.Foundation.Core.Configuration
                 config.RootItems = rootItems;
                 config.SearchApiKey = milaBexIndexItem.Fields["SearchApiKey"]?.Value;
                 config.SearchAppName = milaBexIndexItem.Fields["SearchAppName"]?.Value;
+                config.SearchAppId = milaBexIndexItem.Fields["SearchAppId"]?.Value;
                 config.SearchEndpoint = milaBexIndexItem.Fields["SearchEndpoint"]?.Value;
                 config.SharedIndexReadApiKey = milaBexIndexItem.Fields["SharedIndexReadApiKey"]?.Value;
                 config.SharedIndexReadWriteApiKey = milaBexIndexItem.Fields["SharedIndexReadWriteApiKey"]?.Value;

@@ -6,5 +6,7 @@ namespace MilaBex.Foundation.Core.Fetchers
     public interface ISearchModelFetcher
     {
         string GetSearchModel();
+        Models.ResultTemplateFields GetResultTemplateFields();
+        string GetOverrideCoreIndexName();
     }
 }

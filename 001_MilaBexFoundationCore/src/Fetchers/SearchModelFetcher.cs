@@ -1,3 +1,4 @@
+using MilaBex.Foundation.Core.Models;
 using MilaBex.Foundation.Core.RuleExpressions;
 using Sitecore;
 using Sitecore.Mvc.Presentation;
@@ -18,15 +19,7 @@ namespace MilaBex.Foundation.Core.Fetchers
         /// </summary>
         public string GetSearchModel()
         {
-            // Throws when there is no rendering context.
-            string datasourceID = RenderingContext.CurrentOrNull.Rendering.DataSource;
-            var datasourceItem = Context.Database.GetItem(datasourceID);
-            if (datasourceItem == null)
-            {
-                // A missing or unresolvable datasource falls back to the context item.
-                datasourceItem = Context.Item;
-            }
-
+            var datasourceItem = GetDatasourceItem();
             if (datasourceItem != null)
             {
                 if (datasourceItem.Fields["SearchModel"] != null && !string.IsNullOrEmpty(datasourceItem.Fields["SearchModel"].Value))
@@ -58,6 +51,38 @@ namespace MilaBex.Foundation.Core.Fetchers
 
             }
             return null;
+        }
+
+        /// <summary>
+        /// Names of the fields that fill the result template, from the same item as the search model.
+        /// </summary>
+        public ResultTemplateFields GetResultTemplateFields()
+        {
+            var datasourceItem = GetDatasourceItem();
+            return new ResultTemplateFields
+            {
+                TitleField = datasourceItem?.Fields["TitleField"]?.Value,
+                UrlField = datasourceItem?.Fields["UrlField"]?.Value,
+                RibbonField = datasourceItem?.Fields["RibbonField"]?.Value,
+                PathsField = datasourceItem?.Fields["PathsField"]?.Value,
+                DateField = datasourceItem?.Fields["DateField"]?.Value
+            };
+        }
+
+        /// <summary>
+        /// The core name the page overrides the resolved index with; empty when none is set.
+        /// </summary>
+        public string GetOverrideCoreIndexName()
+        {
+            return GetDatasourceItem()?.Fields["OverrideCoreIndexName"]?.Value ?? string.Empty;
+        }
+
+        private Sitecore.Data.Items.Item GetDatasourceItem()
+        {
+            // Throws when there is no rendering context.
+            string datasourceID = RenderingContext.CurrentOrNull.Rendering.DataSource;
+            // A missing or unresolvable datasource falls back to the context item.
+            return Context.Database.GetItem(datasourceID) ?? Context.Item;
         }
     }
 }
