@@ -2,8 +2,6 @@ using MilaBex.Feature.ControlPanel;
 using Sitecore;
 using Sitecore.Diagnostics;
 using Sitecore.Shell.Framework.Commands;
-using Sitecore.Shell.Framework.Pipelines;
-using Sitecore.Text;
 using Sitecore.Web;
 using Sitecore.Web.UI.Sheer;
 

@@ -1,7 +1,6 @@
 using Sitecore;
 using Sitecore.Diagnostics;
 using Sitecore.Shell.Framework.Commands;
-using Sitecore.Text;
 using Sitecore.Web;
 using Sitecore.Web.UI.Sheer;
 

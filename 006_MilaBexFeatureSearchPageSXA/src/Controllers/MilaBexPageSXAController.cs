@@ -4,7 +4,6 @@ using System.Web.Mvc;
 using System.Web.UI;
 using System.IO;
 using Sitecore.Mvc.Presentation;
-using Sitecore.Xml.Xsl;
 using Sitecore.XA.Foundation.Mvc.Controllers;
 using MilaBex.Feature.SearchPage.SXA.Services;
 using MilaBex.Feature.SearchPage.SXA.Models;
