@@ -2,7 +2,6 @@ using Sitecore.Configuration;
 using Sitecore.ContentSearch.SolrProvider;
 using Sitecore.ContentSearch.Maintenance;
 using Sitecore.ContentSearch;
-using Sitecore.ContentSearch.Routing;
 using Sitecore;
 using Sitecore.Abstractions;
 

@@ -6,7 +6,6 @@ using Sitecore.ContentSearch.SolrNetExtension;
 using Sitecore.ContentSearch.SolrProvider;
 using Sitecore.ContentSearch.SolrProvider.Pipelines.PopulateSolrSchema;
 using Sitecore.ContentSearch.SolrProvider.SolrConnectors;
-using Sitecore.ContentSearch.SolrProvider.SolrOperations;
 using Sitecore.Diagnostics;
 using SolrNet.Schema;
 using MilaBex.Feature.Connector.Helpers;
@@ -24,7 +23,7 @@ namespace MilaBex.Feature.Connector.Processors
 
         /// <summary>Gets or sets the size of the commands batch.</summary>
         /// <value>The size of the commands batch.</value>
-        private int CommandsBatchSize { get; set; }
+        private int CommandsBatchSize { get; set; } = 100;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MilaBexPopulateFields"/> class.

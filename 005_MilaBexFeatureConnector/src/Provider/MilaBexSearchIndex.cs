@@ -7,13 +7,11 @@ using Sitecore.ContentSearch;
 using Sitecore.ContentSearch.Maintenance;
 using Sitecore.ContentSearch.SolrProvider;
 using Sitecore.ContentSearch.Utilities;
-using Sitecore.ContentSearch.SolrProvider.SolrOperations;
 using Sitecore.ContentSearch.SolrProvider.SolrNetIntegration;
 using System.Threading;
 using Sitecore.ContentSearch.SolrNetExtension;
 using System.Reflection;
 using Sitecore.ContentSearch.SolrNetExtension.Impl;
-using Sitecore.ContentSearch.SolrProvider.Cloud;
 using Sitecore.ContentSearch.SolrProvider.SolrConnectors;
 using Sitecore.ContentSearch.SolrNetExtension.Cloud;
 using MilaBex.Foundation.Core.Configuration;
@@ -199,7 +197,7 @@ namespace MilaBex.Feature.Connector.Provider
                 Uri uri = new Uri(config.SearchEndpoint);
                 
                 defaultAddress = uri.Scheme + "://" + HttpUtility.UrlEncode(config.AdminSolrUsername) + ":" +
-                HttpUtility.UrlEncode(config.UncryptedAdminSolrPassword) + "@" + uri.Host + "/solr";
+                HttpUtility.UrlEncode(config.AdminSolrPassword) + "@" + uri.Host + "/solr";
             }
             catch
             {

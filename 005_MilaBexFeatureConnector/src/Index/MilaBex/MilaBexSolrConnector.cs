@@ -4,9 +4,6 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
     using Sitecore;
     using Sitecore.ContentSearch.SolrNetExtension;
     using Sitecore.ContentSearch.SolrProvider.Abstractions;
-    using Sitecore.ContentSearch.SolrProvider.Dependencies;
-    using Sitecore.ContentSearch.SolrProvider.Logging;
-    using Sitecore.ContentSearch.SolrProvider.Repositories;
     using Sitecore.ContentSearch.SolrProvider.SolrConnectors;
     using Sitecore.ContentSearch.SolrProvider.SolrNetIntegration;
     using System;

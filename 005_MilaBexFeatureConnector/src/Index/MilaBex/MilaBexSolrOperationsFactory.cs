@@ -2,7 +2,6 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
 {
     using Sitecore.ContentSearch.SolrNetExtension;
     using Sitecore.ContentSearch.SolrProvider.SolrNetIntegration;
-    using Sitecore.ContentSearch.SolrProvider.SolrOperations;
     using Sitecore.Diagnostics;
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using SolrNet;
 using Sitecore.ContentSearch.Abstractions;
 using Sitecore.ContentSearch.SolrProvider.Abstractions;
-using Sitecore.ContentSearch.SolrProvider.Logging;
 
 namespace MilaBex.Feature.Connector.Index.MilaBex
 {

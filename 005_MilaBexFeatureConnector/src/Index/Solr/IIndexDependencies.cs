@@ -5,7 +5,6 @@ using Sitecore.ContentSearch.Diagnostics;
 using Sitecore.ContentSearch.Maintenance;
 using Sitecore.Data;
 using Sitecore.Data.Items;
-using Sitecore.ContentSearch.Maintenance.Strategies;
 using Sitecore.Diagnostics;
 
 namespace MilaBex.Feature.Connector.Index.Solr

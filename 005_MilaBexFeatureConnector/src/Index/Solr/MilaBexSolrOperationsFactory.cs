@@ -3,7 +3,6 @@ using Sitecore.ContentSearch.SolrNetExtension;
 using Sitecore.ContentSearch.SolrProvider.SolrNetIntegration;
 using Sitecore.Diagnostics;
 using System.Collections.Generic;
-using Sitecore.ContentSearch.SolrProvider.SolrOperations;
 
 namespace MilaBex.Feature.Connector.Index.Solr
 {

@@ -19,6 +19,15 @@ namespace Sitecore.ContentSearch.SolrProvider
             SolrOperations = solr;
         }
 
+        /// <summary>A document added while a rebuild runs carries that rebuild's timestamp, which ClearIndexAfterRebuild keeps.</summary>
+        public override void AddDocument(object itemToAdd)
+        {
+            string rebuildTimestamp = MilaBex.Feature.Connector.Helpers.MilaBexRebuildHelper.GetRebuildTimestamp();
+            if (rebuildTimestamp != null && itemToAdd is IDictionary<string, object> document)
+                document["rebuildtimestamp_t"] = rebuildTimestamp;
+            base.AddDocument(itemToAdd);
+        }
+
         /// <summary>Clears the index immediately through a timestamp.</summary>
         /// <param name="rebuildTimestamp">The tag for a rebuild.</param>
         public virtual void ClearIndexAfterRebuild(string rebuildTimestamp)
