@@ -178,7 +178,7 @@ namespace MilaBex.Feature.Installation.Controllers
                 {
                     ModelState.AddModelError("error", e.Message);
                     ViewBag.SuccessMessage = string.Empty;
-                    return View("Configuration", m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem());
+                    return View("Configuration", ConvertConfigsToModel(m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem()));
                 }
             }
             var models = ConvertConfigsToModels(configDictionary.Values.ToList());
