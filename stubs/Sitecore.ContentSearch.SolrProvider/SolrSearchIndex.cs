@@ -10,7 +10,6 @@ using Sitecore.ContentSearch.SolrProvider.SolrConnectors;
 using Sitecore.ContentSearch.SolrProvider.SolrNetIntegration;
 using Sitecore.ContentSearch.SolrNetExtension;
 using SolrNet;
-using SolrNet.Commands.Parameters;
 using SolrNet.Schema;
 
 namespace Sitecore.ContentSearch.SolrProvider
@@ -154,7 +153,7 @@ namespace Sitecore.ContentSearch.SolrProvider
 
         protected virtual IClusterStateProvider GetClusterStateProvider() => (solrConnector as ISolrCloudConnector)?.CollectionStateReader;
 
-        protected virtual CoreResult RequestStatus() => SolrAdmin?.Status(Core).FirstOrDefault();
+        protected internal virtual CoreResult RequestStatus() => SolrAdmin?.Status(Core).FirstOrDefault();
     }
 
     /// <summary>Sends each change to the core at once; Commit makes them visible.</summary>
@@ -198,7 +197,7 @@ namespace Sitecore.ContentSearch.SolrProvider
         public bool IsHealthy => status.Index.Current;
     }
 
-    /// <summary>Read live: the documents the core finds for *:*; healthy when every replica of the index's collection is active.</summary>
+    /// <summary>Read live: the document count of the core's status (the index's RequestStatus); healthy when every replica of the index's collection is active.</summary>
     public class SolrCloudIndexSummary : ISearchIndexSummary
     {
         private readonly SolrSearchIndex index;
@@ -210,7 +209,7 @@ namespace Sitecore.ContentSearch.SolrProvider
             this.clusterStateProvider = clusterStateProvider ?? throw new ArgumentNullException(nameof(clusterStateProvider));
         }
 
-        public long NumberOfDocuments => index.SolrOperations.Query(new SolrQuery("*:*"), new QueryOptions { Rows = 0 }).NumFound;
+        public long NumberOfDocuments => index.RequestStatus().Index.DocumentCount;
 
         public bool IsHealthy
         {

@@ -1,4 +1,4 @@
-// Stand-in for the host's admin pages (/sitecore/admin/...): indexes, rebuild, schema populate, shell commands, health checks.
+// Stand-in for the host's admin pages (/sitecore/admin/...): indexes, rebuild, schema populate, item delete, shell commands, health checks.
 using System;
 using System.Collections.Specialized;
 using System.IO;
@@ -12,6 +12,8 @@ using Sitecore;
 using Sitecore.Configuration;
 using Sitecore.ContentSearch;
 using Sitecore.ContentSearch.Maintenance.Schema;
+using Sitecore.Data;
+using Sitecore.Data.Items;
 using Sitecore.DependencyInjection;
 using Sitecore.Shell.Framework.Commands;
 using Sitecore.Web.UI.Pages;
@@ -38,10 +40,11 @@ namespace SitecoreHost
                 case "indexes": return Page(200, "Indexes", Table(ContentSearchManager.Indexes.Select(Row)));
                 case "rebuild": return OnIndex(query["index"], "Rebuilt", index => index.Rebuild());
                 case "populate": return OnIndex(query["index"], "Populated the managed schema of", Populate);
+                case "delete": return Delete(query["item"]);
                 case "command": return Command(query["name"]);
                 case "dialog": return Dialog(query["control"], query["click"]);
                 case "healthchecks": return HealthChecks();
-                default: return Page(404, "Not found", "<p>Admin pages: indexes, rebuild?index=, populate?index=, command?name=, dialog?control=&amp;click=, healthchecks</p>");
+                default: return Page(404, "Not found", "<p>Admin pages: indexes, rebuild?index=, populate?index=, delete?item=, command?name=, dialog?control=&amp;click=, healthchecks</p>");
             }
         }
 
@@ -72,6 +75,14 @@ namespace SitecoreHost
         /// <summary>As the host does: the schema populate service (the services configurator maps it to the populate pipeline).</summary>
         private static void Populate(ISearchIndex index) =>
             ServiceLocator.ServiceProvider.GetRequiredService<BaseIndexSchemaPopulate>().PopulateSchema(index);
+
+        /// <summary>Deletes the item (path or ID) and its descendants from master and web, as deleting and publishing it would.</summary>
+        private static Response Delete(string item)
+        {
+            Item[] found = new[] { "master", "web" }.Select(n => Database.GetDatabase(n).GetItem(item ?? "")).Where(i => i != null).ToArray();
+            foreach (Item i in found) i.Delete();
+            return Page(found.Length == 0 ? 404 : 200, (found.Length == 0 ? "No item " : "Deleted ") + item, "");
+        }
 
         /// <summary>Runs the shell command named in config with a fresh client page and shows the client commands it gave.</summary>
         private static Response Command(string name)

@@ -139,9 +139,6 @@ namespace MilaBex.Feature.Connector.ComputedFields
 		{
 			// Whitespace-only input yields null, matching the "no content" result above.
 			if (string.IsNullOrWhiteSpace(source)) return null;
-			//remove line breaks:
-			source = source.Replace(Environment.NewLine, "");
-
 			//remove multiple spaces:
 			source = System.Text.RegularExpressions.Regex.Replace(source, @"\s+", " ");
 
