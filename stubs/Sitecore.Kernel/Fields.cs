@@ -86,8 +86,8 @@ namespace Sitecore.Data.Fields
     public class MultilistField : CustomField
     {
         public MultilistField(Field innerField) : base(innerField) { }
-        /// <summary>The value split on '|' and line breaks, without empty entries.</summary>
-        public string[] Items => Value.Split(new[] { '|', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+        /// <summary>The value split on '|', the separator the host stores multilist IDs with, without empty entries.</summary>
+        public string[] Items => Value.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries)
             .Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
         public Item[] GetItems() => Items.Select(v => InnerField.Item.Database.GetItem(v)).Where(i => i != null).ToArray();
         public static implicit operator MultilistField(Field field) => field == null ? null : new MultilistField(field);

@@ -82,6 +82,7 @@ namespace MilaBex.Tests
             XmlElement node = ProviderNode("Core1");
             Assert.NotNull(node.SelectSingleNode("kept"));
             Assert.Equal(2, node.SelectNodes("locations/crawler").Count);
+            Assert.Equal(new[] { "/sitecore/content/Home", "/sitecore/media library" }, handler.GetMilaBexConfigurationFromIndexCoreName("Core1").RootItems);
             Assert.Null(ProviderNode("Core2"));
             Assert.Throws<MilaBex.Foundation.Core.Exceptions.MilaBexIndexNotFoundException>(() => handler.GetMilaBexConfigurationFromIndexCoreName("Core2"));
             Assert.Equal(new[] { "Core1" }, handler.GetMilaBexConfigurationsDictionary().Keys);

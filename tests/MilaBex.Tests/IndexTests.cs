@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -103,6 +104,32 @@ namespace MilaBex.Tests
             Assert.Equal("One | First page", (string)page["RenderedContent_t"]);
             Assert.Single(docs.Select(d => (string)d["rebuildtimestamp_t"]).Distinct());
             Assert.Equal((long)JObject.Parse(Solr("/select?wt=json&rows=0&q=*:*"))["response"]["numFound"], index.Summary.NumberOfDocuments);
+        }
+
+        [Fact]
+        public void Rebuild_WritesIntoTheCoreOnThePortThatTheEndpointNames()
+        {
+            Process other = SearchCloudFixture.Start(8983);
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    client.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:admin-password"));
+                    client.DownloadString("http://127.0.0.1:8983/solr/admin/collections?action=CREATE&name=MilaBexCase&collection.configName=milabexdemo_cfg");
+                    MilaBexConfiguration config = ConfigurationHandlerTests.Config("MilaBexCase", Root);
+                    config.SearchEndpoint = "http://127.0.0.1:8983/solr/MilaBexCase/select";
+                    new MilaBexConfigurationHandler().SetMilaBexConfigurations(new List<MilaBexConfiguration> { config });
+                    ContentSearchManager.Initialize();
+                    var index = (MilaBexSearchIndex)ContentSearchManager.GetIndex("milabexcase");
+                    Services().GetRequiredService<BaseIndexSchemaPopulate>().PopulateSchema(index);
+
+                    index.Rebuild();
+
+                    JToken found = JObject.Parse(client.DownloadString("http://127.0.0.1:8983/solr/MilaBexCase/select?wt=json&rows=0&q=_indexname:milabexcase"))["response"]["numFound"];
+                    Assert.Equal(Database.GetDatabase("web").GetItem(Root).Axes.GetDescendants().Length + 1, (int)found);
+                }
+            }
+            finally { other.Kill(); }
         }
 
         [Theory]

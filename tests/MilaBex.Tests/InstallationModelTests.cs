@@ -14,6 +14,8 @@ namespace MilaBex.Tests
         {
             var model = new MilaBexConfigurationModel { IsSharedIndex = shared, SearchEndpoint = endpoint };
             Assert.Equal(core, model.IndexCoreName);
+            var bound = new MilaBexConfigurationModel { SearchEndpoint = endpoint, IsSharedIndex = shared };
+            Assert.Equal(core, bound.IndexCoreName);
         }
 
         [Fact]

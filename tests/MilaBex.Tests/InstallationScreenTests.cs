@@ -220,6 +220,12 @@ namespace MilaBex.Tests
                 Assert.DoesNotContain("searchAdditionalArgs: 'hl.fragsize=200'", body);
             }
             Assert.All(new[] { synced[1], synced[3] }, head => Assert.Contains("<title>MilaBex demo</title>", head));
+
+            config.HostedSearchPagePassword = "wrong";
+            Save(config);
+            foreach (string view in views) File.WriteAllText(TestSite.PathOf(view), "old");
+            Assert.IsType<JsonResult>(Next(controller).Sync(new SyncRequestModel { IndexCoreNames = "synced", Token = token }));
+            Assert.All(views, view => Assert.Equal("old", File.ReadAllText(TestSite.PathOf(view))));
         }
 
         [Fact]
@@ -266,6 +272,18 @@ namespace MilaBex.Tests
 
             Assert.Equal("Create", result.ViewName);
             Assert.Equal("Please enter at least one Root Item.", controller.ModelState["error"].Errors.Single().ErrorMessage);
+            Assert.False(handler.IsPackageActivated());
+        }
+
+        [Fact]
+        public async Task Create_WithATokenTheServiceRefuses_ShowsTheErrorOnTheCreateScreen()
+        {
+            var (controller, hidden) = await OpenCreate("101", false);
+
+            var result = (ViewResult)controller.Create(Form(controller, hidden.Select(v => v == hidden[7] ? "refused" : v), PlainFields));
+
+            Assert.Equal("Create", result.ViewName);
+            Assert.False(controller.ModelState.IsValid);
             Assert.False(handler.IsPackageActivated());
         }
 

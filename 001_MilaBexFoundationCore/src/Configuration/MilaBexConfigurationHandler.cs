@@ -421,9 +421,9 @@ namespace MilaBex.Foundation.Core.Configuration
                 item.Editing.BeginEdit();
                 try
                 {
-                    // Root item IDs are stored one per line, which is how the multilist field is
-                    // read back.
-                    item.Fields[MilaBexIndex.RootItem].Value = String.Join(Environment.NewLine, model.RootItems);
+                    // Root items are stored '|'-separated, the separator the multilist field is
+                    // read back with.
+                    item.Fields[MilaBexIndex.RootItem].Value = String.Join("|", model.RootItems);
                     item.Fields[MilaBexIndex.SearchEndpoint].Value = model.SearchEndpoint;
                     item.Fields[MilaBexIndex.SuggestEndpoint].Value = model.SuggestEndpoint;
                     item.Fields[MilaBexIndex.ReleatedSearchEndpoint].Value = model.ReleatedSearchEndpoint;

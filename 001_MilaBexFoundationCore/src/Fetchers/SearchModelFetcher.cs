@@ -42,9 +42,9 @@ namespace MilaBex.Foundation.Core.Fetchers
                         if (r.Evaluate(ruleContext) && r.Actions.Any())
                         {
                             // Only the first action is used. If it is of another type the cast
-                            // gives null and the next line throws.
+                            // gives null and so does the model.
                             var action = r.Actions.First() as SetSearchModelAction<RuleContext>;
-                            return action.Model;
+                            return action?.Model;
                         }
                     }
                 }

@@ -35,8 +35,8 @@ namespace MilaBex.Foundation.Core.Processors
                         {
                             HtmlDocument doc = new HtmlDocument();
                             doc.LoadHtml(hostedSearchPageHtml);
-                            // Throws when the page has no html/head or html/body element, because
-                            // SelectSingleNode then returns null.
+                            // A page without an html/head or html/body element is not synced.
+                            if (doc.DocumentNode.SelectSingleNode("html/head") == null || doc.DocumentNode.SelectSingleNode("html/body") == null) return;
                             string htmlHead = doc.DocumentNode.SelectSingleNode("html/head").InnerHtml;
                             // Doubles every @ so Razor emits it as text instead of treating it as
                             // code.
@@ -88,8 +88,8 @@ namespace MilaBex.Foundation.Core.Processors
                 request.AddHeader("authorization", "Basic " + token);
             }
             var response = client.Execute(request);
-            // Returns the body whatever the status, so an error page is synced like a normal page.
-            return response.Content;
+            // An error status gives null, so an error page is not synced.
+            return response.IsSuccessful ? response.Content : null;
         }
     }
 

@@ -190,10 +190,10 @@ namespace MilaBex.Feature.Installation.Controllers
         public ActionResult Create(CreateSearchIndexModel model)
         {
             var configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem();
-            var response = GetSearchApp(model.SearchAppId, model.Account, model.Token);
-            var indexConfigModel = MergeModelWithResponse(model, response);
             try
             {
+                var response = GetSearchApp(model.SearchAppId, model.Account, model.Token);
+                var indexConfigModel = MergeModelWithResponse(model, response);
                 if (!ModelState.IsValid)
                 {
                     return View("Create", model);
@@ -206,6 +206,7 @@ namespace MilaBex.Feature.Installation.Controllers
                 }
 
                 model.RootItems = model.RootItems?.Where(x => !string.IsNullOrEmpty(x));
+                indexConfigModel.RootItems = model.RootItems;
                 if (model.RootItems == null || !model.RootItems.Any())
                 {
                     ModelState.AddModelError("error", "Please enter at least one Root Item.");
@@ -290,7 +291,9 @@ namespace MilaBex.Feature.Installation.Controllers
                 AdminSolrPassword = config.AdminSolrPassword,
                 HostedSearchPagePassword = config.HostedSearchPagePassword,
                 SharedIndexReadApiKey = config.SharedIndexReadApiKey,
-                SharedIndexReadWriteApiKey = config.SharedIndexReadWriteApiKey
+                SharedIndexReadWriteApiKey = config.SharedIndexReadWriteApiKey,
+                SearchAppId = config.SearchAppId,
+                Account = config.Account
             };
         }
 
@@ -485,7 +488,7 @@ namespace MilaBex.Feature.Installation.Controllers
         private string ExtractSolrHostname(string searchEndpoint)
         {
             var uri = new Uri(searchEndpoint);
-            var host = uri.Scheme + "://" + uri.Host;
+            var host = uri.Scheme + "://" + uri.Authority;
             return host;
         }
     }

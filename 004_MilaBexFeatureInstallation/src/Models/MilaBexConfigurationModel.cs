@@ -15,7 +15,7 @@ namespace MilaBex.Feature.Installation.Models
 
         private string _searchEndpoint;
         /// <summary>
-        /// Cached on first read; the SearchEndpoint setter refreshes the cache.
+        /// Cached on first read; the SearchEndpoint setter clears the cache.
         /// </summary>
         public string IndexCoreName
         {
@@ -97,13 +97,12 @@ namespace MilaBex.Feature.Installation.Models
             {
                 return _searchEndpoint;
             }
-            // IsSharedIndex is read here, so if it is bound after SearchEndpoint the cached core
-            // name can use the wrong pattern.
             set
             {
                 _searchEndpoint = value;
-                // Refresh IndexCoreName when SearchEnpoint is modified.
-                _indexCoreName = IsSharedIndex ? ExtractSharedIndexCoreName() : ExtractIndexCoreName();
+                // Refresh IndexCoreName when SearchEnpoint is modified; the next read picks the
+                // pattern, so IsSharedIndex may be bound after SearchEndpoint.
+                _indexCoreName = null;
             }
         }
 

@@ -52,7 +52,7 @@ namespace MilaBex.Feature.Connector.ComputedFields
 			//so we need to extract the items data sources
 			var dataSources = ExtractRenderingDataSourceItems(item, item.Fields[FieldIDs.FinalLayoutField], device).ToList();
 			// A block placed several times points to the same data source, which is indexed once.
-			dataSources = dataSources.Distinct().ToList();
+			dataSources = dataSources.GroupBy(dataSource => dataSource.ID).Select(group => group.First()).ToList();
 			if (dataSources.Any())
 			{
 				foreach (var dataSource in dataSources)

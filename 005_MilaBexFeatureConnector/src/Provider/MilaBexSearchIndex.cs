@@ -197,7 +197,7 @@ namespace MilaBex.Feature.Connector.Provider
                 Uri uri = new Uri(config.SearchEndpoint);
                 
                 defaultAddress = uri.Scheme + "://" + HttpUtility.UrlEncode(config.AdminSolrUsername) + ":" +
-                HttpUtility.UrlEncode(config.AdminSolrPassword) + "@" + uri.Host + "/solr";
+                HttpUtility.UrlEncode(config.AdminSolrPassword) + "@" + uri.Authority + "/solr";
             }
             catch
             {
@@ -266,9 +266,9 @@ namespace MilaBex.Feature.Connector.Provider
         /// <returns>Returns MilaBexUpdateContext</returns>
         private MilaBexUpdateContext CreateMilaBexUpdateContext()
         {
-            // Operations are resolved by Name here, while Init resolves them by Core; the cast
-            // throws if the factory returns a different type.
-            ISolrOperationsEx<Dictionary<string, object>> solrOperations = (ISolrOperationsEx<Dictionary<string, object>>)SolrConnector.OperationsFactory.GetSolrOperations(this.Name);
+            // Operations are resolved by Core, as in Init; the cast throws if the factory returns
+            // a different type.
+            ISolrOperationsEx<Dictionary<string, object>> solrOperations = (ISolrOperationsEx<Dictionary<string, object>>)SolrConnector.OperationsFactory.GetSolrOperations(this.Core);
             return new MilaBexUpdateContext(this, solrOperations);
         }
 

@@ -31,6 +31,7 @@ namespace MilaBex.Feature.SearchPage.SXA.Processors
                         {
                             HtmlDocument doc = new HtmlDocument();
                             doc.LoadHtml(hostedSearchPageHTML);
+                            if (doc.DocumentNode.SelectSingleNode("html/head") == null || doc.DocumentNode.SelectSingleNode("html/body") == null) return;
                             string headContent = doc.DocumentNode.SelectSingleNode("html/head").InnerHtml;
                             headContent = headContent.Replace("@", "@@");
                             string htmlContent = doc.DocumentNode.SelectSingleNode("html/body").InnerHtml;
@@ -62,7 +63,7 @@ namespace MilaBex.Feature.SearchPage.SXA.Processors
             }
 
             IRestResponse response = client.Execute(request);
-            return response.Content;
+            return response.IsSuccessful ? response.Content : null;
         }
     }
 }
