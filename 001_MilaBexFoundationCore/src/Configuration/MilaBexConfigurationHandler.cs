@@ -426,7 +426,7 @@ namespace MilaBex.Foundation.Core.Configuration
                     item.Fields[MilaBexIndex.RootItem].Value = String.Join("|", model.RootItems);
                     item.Fields[MilaBexIndex.SearchEndpoint].Value = model.SearchEndpoint;
                     item.Fields[MilaBexIndex.SuggestEndpoint].Value = model.SuggestEndpoint;
-                    item.Fields[MilaBexIndex.ReleatedSearchEndpoint].Value = model.ReleatedSearchEndpoint;
+                    item.Fields[MilaBexIndex.RelatedSearchEndpoint].Value = model.RelatedSearchEndpoint;
                     item.Fields[MilaBexIndex.SearchApiKey].Value = model.SearchApiKey;
                     item.Fields[MilaBexIndex.AuthenticationBasicToken].Value =  authBasicToken;
                     item.Fields[MilaBexIndex.AdminAuthenticationBasicToken].Value = adminAuthBasicToken;
@@ -606,7 +606,7 @@ namespace MilaBex.Foundation.Core.Configuration
                 config.HostedSearchPagePassword = milaBexIndexItem.Fields["HostedSearchPagePassword"]?.Value;
                 config.IndexCoreName = milaBexIndexItem.Fields["IndexCoreName"]?.Value;
                 config.IsSharedIndex = ((CheckboxField)(milaBexIndexItem.Fields["IsSharedIndex"])).Checked;
-                config.ReleatedSearchEndpoint = milaBexIndexItem.Fields["ReleatedSearchEndpoint"]?.Value;
+                config.RelatedSearchEndpoint = milaBexIndexItem.Fields["ReleatedSearchEndpoint"]?.Value;
 
                 string[] rootItemFieldValues = ((MultilistField)(milaBexIndexItem.Fields["RootItems"]))?.Items;
 

@@ -30,7 +30,7 @@ namespace MilaBex.Foundation.Core.Configuration
         public string AdminSolrPassword { get; set; }
         public string HostedSearchPagePassword { get; set; }
         public string SuggestEndpoint { get; set; }
-        public string ReleatedSearchEndpoint { get; set; }
+        public string RelatedSearchEndpoint { get; set; }
         public string SearchApiKey { get; set; }
         public string AuthenticationBasicToken { get; set; }
         public string AdminAuthenticationBasicToken { get; set; }

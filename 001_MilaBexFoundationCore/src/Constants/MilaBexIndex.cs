@@ -17,7 +17,7 @@ namespace MilaBex.Foundation.Core.Constants
         /// </summary>
         public static ID SearchEndpoint = new ID("{96CF1740-57B8-4408-A646-4437EA36AFC4}");
         public static ID SuggestEndpoint = new ID("{75035B45-5953-4213-9362-B2071A591866}");
-        public static ID ReleatedSearchEndpoint = new ID("{51B66D0E-CD24-440D-9F3A-DCE3E1F3CA06}");
+        public static ID RelatedSearchEndpoint = new ID("{51B66D0E-CD24-440D-9F3A-DCE3E1F3CA06}");
         public static ID SearchApiKey = new ID("{108A1719-6A96-471B-98EB-E79C0D979A79}");
         public static ID AuthenticationBasicToken = new ID("{0700B154-1955-4403-B739-B81847482684}");
         public static ID AdminAuthenticationBasicToken = new ID("{D5E6C96C-C646-4B2D-9BC2-79DBA4693AB6}");

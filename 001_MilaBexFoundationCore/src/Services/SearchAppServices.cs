@@ -15,17 +15,17 @@ namespace MilaBex.Foundation.Core.Services
         /// Read per instance, unlike the static value in MilaBexUrls, with the same setting name
         /// and default.
         /// </summary>
-        private readonly string m_SearchSudioAPIEndpoint;
+        private readonly string m_SearchStudioAPIEndpoint;
         public SearchAppServices()
         {
-            m_SearchSudioAPIEndpoint = Settings.GetSetting("SearchSudioAPIEndpoint", "https://app.search-api.example");
+            m_SearchStudioAPIEndpoint = Settings.GetSetting("SearchSudioAPIEndpoint", "https://app.search-api.example");
         }
 
 
         public GetHostedSearchPageResponseModel GetHostedSearchPageURL(string token, string account, string appId)
         {
             // Account and appId are joined into the query string as given, without URL encoding.
-            var client = new RestClient(m_SearchSudioAPIEndpoint + "/api/rest/experience-manager/v1/apps/hosted-search?account=" + account + "&appId=" + appId);
+            var client = new RestClient(m_SearchStudioAPIEndpoint + "/api/rest/experience-manager/v1/apps/hosted-search?account=" + account + "&appId=" + appId);
             var request = new RestRequest(Method.GET);
             request.AddHeader("authorization", "Token " + token);
             var response = client.Execute(request);
@@ -41,7 +41,7 @@ namespace MilaBex.Foundation.Core.Services
         /// </summary>
         public Dictionary<string, string> GetResultsFieldMapping(string token, string account, string appId)
         {
-            var client = new RestClient(m_SearchSudioAPIEndpoint + "/api/rest/experience-manager/v1/apps/search/results/fields?account=" + account + "&appId=" + appId);
+            var client = new RestClient(m_SearchStudioAPIEndpoint + "/api/rest/experience-manager/v1/apps/search/results/fields?account=" + account + "&appId=" + appId);
             var request = new RestRequest(Method.GET);
             request.AddHeader("authorization", "Token " + token);
             var response = client.Execute(request);
@@ -65,7 +65,7 @@ namespace MilaBex.Foundation.Core.Services
         /// </summary>
         public string GetToken(string username, string password)
         {
-            var client = new RestClient(m_SearchSudioAPIEndpoint + "/api/rest/v1/obtain-auth-token/");
+            var client = new RestClient(m_SearchStudioAPIEndpoint + "/api/rest/v1/obtain-auth-token/");
             var request = new RestRequest(Method.POST);
             request.AddJsonBody(new Dictionary<string, string> { { "username", username }, { "password", password } });
             var response = client.Execute(request);

@@ -280,7 +280,7 @@ namespace MilaBex.Feature.Installation.Controllers
                 RootItems = config.RootItems,
                 SearchEndpoint = config.SearchEndpoint,
                 SuggestEndpoint = config.SuggestEndpoint,
-                ReleatedSearchEndpoint = config.ReleatedSearchEndpoint,
+                RelatedSearchEndpoint = config.RelatedSearchEndpoint,
                 SearchApiKey = config.SearchApiKey,
                 AnalyticsEndpoint = config.AnalyticsEndpoint,
                 AnalyticsApiKey = config.AnalyticsApiKey,
@@ -327,7 +327,7 @@ namespace MilaBex.Feature.Installation.Controllers
                 HostedSearchPagePassword = model.HostedSearchPagePassword,
                 SearchAppId = model.SearchAppId,
                 Account = model.Account,
-                ReleatedSearchEndpoint = model.ReleatedSearchEndpoint,
+                RelatedSearchEndpoint = model.RelatedSearchEndpoint,
                 SearchApiKey = model.SearchApiKey,
                 SharedIndexReadApiKey = model.SharedIndexReadApiKey,
                 SharedIndexReadWriteApiKey = model.SharedIndexReadWriteApiKey
@@ -355,7 +355,7 @@ namespace MilaBex.Feature.Installation.Controllers
                 SolrPassword = model.SolrPassword,
                 HostedSearchPagePassword = model.HostedSearchPagePassword,
                 Token = model.Token,
-                ReleatedSearchEndpoint = response.RelatedSearchEnpoint,
+                RelatedSearchEndpoint = response.RelatedSearchEndpoint,
                 SearchApiKey = response.SearchApiKey,
                 SharedIndexReadApiKey = response.SharedIndexReadApiKey,
                 SharedIndexReadWriteApiKey = response.SharedIndexReadWriteApiKey,
@@ -375,7 +375,7 @@ namespace MilaBex.Feature.Installation.Controllers
 
                 var content = new FormUrlEncodedContent(values);
 
-                var response = await httpClient.PostAsync(MilaBexUrls.SearchSudioAPIEndpoint + "/api/rest/v1/obtain-auth-token/", content);
+                var response = await httpClient.PostAsync(MilaBexUrls.SearchStudioAPIEndpoint + "/api/rest/v1/obtain-auth-token/", content);
 
                 var responseString = await response.Content.ReadAsStringAsync();
                 TempData["SearchStudioUsername"] = username;
@@ -386,7 +386,7 @@ namespace MilaBex.Feature.Installation.Controllers
 
         public JsonResult ListAccounts(string token)
         {
-            var client = new RestClient(MilaBexUrls.SearchSudioAPIEndpoint + "/api/rest/v2/account/");
+            var client = new RestClient(MilaBexUrls.SearchStudioAPIEndpoint + "/api/rest/v2/account/");
             var request = new RestRequest(Method.GET);
             request.AddHeader("authorization", "Token " + token);
             var response = client.Execute(request);
@@ -395,7 +395,7 @@ namespace MilaBex.Feature.Installation.Controllers
 
         public JsonResult ListSearchApps(string account, string token)
         {
-            var client = new RestClient(MilaBexUrls.SearchSudioAPIEndpoint + "/api/rest/experience-manager/v1/apps?account=" + account);
+            var client = new RestClient(MilaBexUrls.SearchStudioAPIEndpoint + "/api/rest/experience-manager/v1/apps?account=" + account);
             var request = new RestRequest(Method.GET);
             request.AddHeader("authorization", "Token " + token);
             var response = client.Execute(request);
@@ -404,7 +404,7 @@ namespace MilaBex.Feature.Installation.Controllers
 
         public GetSearchAppResponseModel GetSearchApp(string searchAppId, string account, string token)
         {
-            var client = new RestClient(MilaBexUrls.SearchSudioAPIEndpoint + "/api/rest/experience-manager/v1/apps?account=" + account + "&appId=" + searchAppId);
+            var client = new RestClient(MilaBexUrls.SearchStudioAPIEndpoint + "/api/rest/experience-manager/v1/apps?account=" + account + "&appId=" + searchAppId);
             var request = new RestRequest(Method.GET);
             request.RequestFormat = RestSharp.DataFormat.Json;
 
@@ -422,7 +422,7 @@ namespace MilaBex.Feature.Installation.Controllers
                 AnalyticsEndpoint = responseModel.AnalyticsEndpoint,
                 AnalyticsApiKey = responseModel.AnalyticsModel.AnalyticsApiKey,
 
-                RelatedSearchEnpoint = responseModel.RelatedSearchEndpoint,
+                RelatedSearchEndpoint = responseModel.RelatedSearchEndpoint,
                 SearchApiKey = responseModel.SearchApiKey,
                 SharedIndexReadApiKey = responseModel.SharedIndexReadApiKey,
                 SharedIndexReadWriteApiKey = responseModel.SharedIndexReadWriteApiKey,

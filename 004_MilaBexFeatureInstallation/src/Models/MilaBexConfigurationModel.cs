@@ -100,7 +100,7 @@ namespace MilaBex.Feature.Installation.Models
             set
             {
                 _searchEndpoint = value;
-                // Refresh IndexCoreName when SearchEnpoint is modified; the next read picks the
+                // Refresh IndexCoreName when SearchEndpoint is modified; the next read picks the
                 // pattern, so IsSharedIndex may be bound after SearchEndpoint.
                 _indexCoreName = null;
             }
@@ -108,7 +108,7 @@ namespace MilaBex.Feature.Installation.Models
 
         public string SuggestEndpoint { get; set; }
 
-        public string ReleatedSearchEndpoint { get; set; }
+        public string RelatedSearchEndpoint { get; set; }
 
         public string SearchApiKey { get; set; }
 

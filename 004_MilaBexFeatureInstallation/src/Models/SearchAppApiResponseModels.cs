@@ -68,7 +68,7 @@ namespace MilaBex.Feature.Installation.Models
         public string AnalyticsApiKey { get; set; }
         public string SolrUsername { get; set; }
         public string AdminSolrUsername { get; set; }
-        public string RelatedSearchEnpoint { get; set; }
+        public string RelatedSearchEndpoint { get; set; }
         public string SearchApiKey { get; set; }
         public bool IsSharedIndex { get; set; }
         public string SharedIndexSearchEndpoint { get; set; }
