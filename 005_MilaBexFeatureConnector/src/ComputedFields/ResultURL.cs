@@ -43,8 +43,7 @@ namespace MilaBex.Feature.Connector.ComputedFields
 			if (item.Paths.IsMediaItem)
 			{
 				var media = new MediaItem(item);
-				string mediaUrl = MediaManager.GetMediaUrl(media);
-				return mediaUrl;
+				return MediaManager.GetMediaUrl(media);
 			}
 
 			SiteInfo siteInfo = m_SiteResolver.ResolveSite(item);
@@ -58,9 +57,7 @@ namespace MilaBex.Feature.Connector.ComputedFields
 			options.AlwaysIncludeServerUrl = false;
 			options.ShortenUrls = true;
 
-			string formedUrl = LinkManager.GetItemUrl(item, options);
-
-			return formedUrl;
+			return LinkManager.GetItemUrl(item, options);
 		}
 	}
 }

@@ -30,7 +30,7 @@ namespace MilaBex.Feature.Connector.Crawler
       this.locator = locator;
       this.key = key;
       // Registering the callback ties this object to the locator until Dispose unregisters it.
-      this.locator.RegisterCallback(new Action<string, object>(this.UpdateValueCallback));
+      this.locator.RegisterCallback(this.UpdateValueCallback);
     }
 
     public CachedLocatorInstance(IObjectLocator locator, string key, T instance)
@@ -45,7 +45,7 @@ namespace MilaBex.Feature.Connector.Crawler
       {
         // A null instance triggers another locator lookup on each access until a non-null value
         // comes back.
-        if ((object) this.instance == null)
+        if (this.instance == null)
           this.instance = this.key == null ? this.locator.GetInstance<T>() : this.locator.GetInstance<T>(this.key);
         return this.instance;
       }
@@ -55,12 +55,12 @@ namespace MilaBex.Feature.Connector.Crawler
     /// The new delegate equals the registered one because both wrap the same method on the same
     /// target.
     /// </summary>
-    public void Dispose() => this.locator.UnRegisterCallback(new Action<string, object>(this.UpdateValueCallback));
+    public void Dispose() => this.locator.UnRegisterCallback(this.UpdateValueCallback);
 
     private void UpdateValueCallback(string key, object instance)
     {
       // Only updates of type T under the same key, including a null key, replace the cached value.
-      if (!(instance is T) || !(this.key == key))
+      if (!(instance is T) || this.key != key)
         return;
       this.instance = (T) instance;
     }

@@ -30,32 +30,32 @@ namespace MilaBex.Feature.Connector.Healthcheck
       AddContentSearchHealthChecks(serviceCollection);
       // The types are resolved by assembly-qualified name; Type.GetType returns null when an
       // assembly or type is absent.
-      Type northShoreSchemaPopulator =
+      Type baseSchemaPopulator =
         Type.GetType("Sitecore.ContentSearch.Maintenance.Schema.BaseIndexSchemaPopulate, Sitecore.ContentSearch");
       Type managedSchemaPopulator =
         Type.GetType("Sitecore.ContentSearch.SolrProvider.Schema.PipelineBasedIndexSchemaPopulate, Sitecore.ContentSearch.SolrProvider");
 
       // Maps the base schema populate type to the pipeline-based implementation as a singleton.
-      serviceCollection.AddSingleton(northShoreSchemaPopulator, managedSchemaPopulator);
+      serviceCollection.AddSingleton(baseSchemaPopulator, managedSchemaPopulator);
 
-      var transform = Type.GetType("Sitecore.ContentSearch.SolrProvider.Pipelines.PopulateSolrSchema.SolrSchemaXmlTransformator, Sitecore.ContentSearch.SolrProvider");
+      var schemaXmlTransformator = Type.GetType("Sitecore.ContentSearch.SolrProvider.Pipelines.PopulateSolrSchema.SolrSchemaXmlTransformator, Sitecore.ContentSearch.SolrProvider");
 
-      serviceCollection.AddSingleton(transform);
+      serviceCollection.AddSingleton(schemaXmlTransformator);
 
-      var descriptor = Type.GetType("Sitecore.ContentSearch.Linq.Solr.Parsing.DefaultTokenizableSolrFieldTypeResolver, Sitecore.ContentSearch.Linq.Solr");
-      serviceCollection.AddSingleton(typeof(ITokenizableSolrFieldTypeResolver), descriptor);
+      var tokenizableSolrFieldTypeResolver = Type.GetType("Sitecore.ContentSearch.Linq.Solr.Parsing.DefaultTokenizableSolrFieldTypeResolver, Sitecore.ContentSearch.Linq.Solr");
+      serviceCollection.AddSingleton(typeof(ITokenizableSolrFieldTypeResolver), tokenizableSolrFieldTypeResolver);
 
-      Type solrVersionResolver1 = Type.GetType("Sitecore.ContentSearch.SolrProvider.Summary.ISolrVersionResolver, Sitecore.ContentSearch.SolrProvider");
-      Type solrVersionResolver2 = Type.GetType("Sitecore.ContentSearch.SolrProvider.Summary.SolrVersionResolver, Sitecore.ContentSearch.SolrProvider");
+      Type solrVersionResolverInterface = Type.GetType("Sitecore.ContentSearch.SolrProvider.Summary.ISolrVersionResolver, Sitecore.ContentSearch.SolrProvider");
+      Type solrVersionResolver = Type.GetType("Sitecore.ContentSearch.SolrProvider.Summary.SolrVersionResolver, Sitecore.ContentSearch.SolrProvider");
 
-      serviceCollection.AddSingleton(solrVersionResolver1, solrVersionResolver2);
+      serviceCollection.AddSingleton(solrVersionResolverInterface, solrVersionResolver);
 
       // One singleton registration of the factory type serves both interfaces; each interface
       // registration has its own instance.
-      Type type1 = Type.GetType("Sitecore.ContentSearch.SolrProvider.Schema.DefaultNamedSchemaPopulateHelperFactory, Sitecore.ContentSearch.SolrProvider");
-      serviceCollection.AddSingleton(type1);
-      serviceCollection.AddSingleton(typeof(INamedSchemaPopulateHelperFactory), type1);
-      serviceCollection.AddSingleton(typeof(ISolrVersionToSchemaNameTranslator), type1);
+      Type schemaPopulateHelperFactory = Type.GetType("Sitecore.ContentSearch.SolrProvider.Schema.DefaultNamedSchemaPopulateHelperFactory, Sitecore.ContentSearch.SolrProvider");
+      serviceCollection.AddSingleton(schemaPopulateHelperFactory);
+      serviceCollection.AddSingleton(typeof(INamedSchemaPopulateHelperFactory), schemaPopulateHelperFactory);
+      serviceCollection.AddSingleton(typeof(ISolrVersionToSchemaNameTranslator), schemaPopulateHelperFactory);
     }
 
     private static void AddContentSearchHealthChecks(IServiceCollection serviceCollection)
@@ -67,13 +67,11 @@ namespace MilaBex.Feature.Connector.Healthcheck
       // called directly here.
       IHealthChecksBuilder healthChecksBuilder = (IHealthChecksBuilder)ctor.Invoke(new object[] { serviceCollection });
 
-      Assembly solrProviderAssembly;
-      solrProviderAssembly = typeof(Sitecore.ContentSearch.SolrProvider.ISolrCloudIndex).Assembly;
-      Type HealthcheckType;
-      HealthcheckType = solrProviderAssembly.GetType("Sitecore.HealthCheck.SolrServer.HealthChecks.DependencyInjection.SolrServerHealthCheckBuilderExtensions");
+      Assembly solrProviderAssembly = typeof(Sitecore.ContentSearch.SolrProvider.ISolrCloudIndex).Assembly;
+      Type healthCheckExtensionsType = solrProviderAssembly.GetType("Sitecore.HealthCheck.SolrServer.HealthChecks.DependencyInjection.SolrServerHealthCheckBuilderExtensions");
       // Picks the exact seven-parameter AddSolrServer overload; SingleOrDefault returns null if
       // none matches and throws if several do.
-      var methodInfo = HealthcheckType.GetMethods(BindingFlags.Static | BindingFlags.NonPublic)
+      var methodInfo = healthCheckExtensionsType.GetMethods(BindingFlags.Static | BindingFlags.NonPublic)
           .Where(m => m.Name == "AddSolrServer")
           .Where(m =>
           {
@@ -96,7 +94,7 @@ namespace MilaBex.Feature.Connector.Healthcheck
         {
           // Each check queries the core's select handler with the "solr.search" connection string,
           // reports Unhealthy on failure and carries the "ready" tag.
-          IHealthChecksBuilder isSolrReady = (IHealthChecksBuilder)methodInfo.Invoke(null,
+          methodInfo.Invoke(null,
               new object[] {
                 healthChecksBuilder,
                 (Func<IServiceProvider, string>)((IServiceProvider provider) => GetSolrConnectionString(provider)),
@@ -124,22 +122,21 @@ namespace MilaBex.Feature.Connector.Healthcheck
     {
       XmlNodeList nodeList = ConfigReader.GetConfiguration().SelectNodes(_coreXpath);
       if (nodeList != null)
-        return nodeList.Cast<XmlNode>().Select<XmlNode, string>(node => ContentSearchServicesConfigurator.ReplaceVariables(node.InnerText, node, (string[])null)).Distinct<string>();
+        return nodeList.Cast<XmlNode>().Select(node => ReplaceVariables(node.InnerText, node, null)).Distinct();
       return Enumerable.Empty<string>();
     }
 
     private static string ReplaceVariables(string value, XmlNode node, string[] parameters)
     {
-      Assert.ArgumentNotNull((object)value, nameof(value));
-      Assert.ArgumentNotNull((object)node, nameof(node));
+      Assert.ArgumentNotNull(value, nameof(value));
+      Assert.ArgumentNotNull(node, nameof(node));
       // Walks up the element ancestors, replacing $(attribute) tokens and $(name) with each
       // ancestor's values, and stops once no "$(" remains.
       for (node = node.ParentNode; node != null && node.NodeType == XmlNodeType.Element && value.IndexOf("$(", StringComparison.InvariantCulture) >= 0; node = node.ParentNode)
       {
         foreach (XmlAttribute xmlAttribute in node.Attributes)
         {
-          string str = "$(" + xmlAttribute.LocalName + ")";
-          value = value.Replace(str, xmlAttribute.Value);
+          value = value.Replace("$(" + xmlAttribute.LocalName + ")", xmlAttribute.Value);
         }
         value = value.Replace("$(name)", node.LocalName);
       }

@@ -200,23 +200,21 @@ namespace MilaBex.Feature.Connector.Processors
             //get all fields which are defined in the Sitecore schema, but NOT in the Solr schema
             List<XElement> fieldsToAdd = new List<XElement>();
 
-            foreach (XElement solrFieldToAdded in schemaFields)
+            foreach (XElement solrFieldToAdd in schemaFields)
             {
                 // The same matching runs in the other direction: only add fields with no
                 // counterpart among the remove candidates are sent. A field found on both sides by
                 // name is left as it is, even if its other settings differ.
-                if (solrFieldToAdded != null && !removeFields.Exists(x => (x?.FirstNode as XElement)?.Value == (solrFieldToAdded?.FirstNode as XElement)?.Value))
+                if (solrFieldToAdd != null && !removeFields.Exists(x => (x?.FirstNode as XElement)?.Value == (solrFieldToAdd?.FirstNode as XElement)?.Value))
                 {
-                    fieldsToAdd.Add(solrFieldToAdded);
+                    fieldsToAdd.Add(solrFieldToAdd);
                 }
             }
 
             // Union drops duplicates by reference only and keeps order, so all removals go out
             // before the additions. Example: remove candidates a, b and add fields b, c give
             // "delete a" and then "add c".
-            IEnumerable<XElement> finalFields = fieldsToRemove.Union(fieldsToAdd);
-
-            return finalFields;
+            return fieldsToRemove.Union(fieldsToAdd);
         }
 
         /// <summary>
@@ -228,7 +226,7 @@ namespace MilaBex.Feature.Connector.Processors
         private void SendBatchedCommands(ISolrOperationsEx<Dictionary<string, object>> operations, List<XElement> commands, int batchSize)
         {
             //round up
-            int batchTotal = (int)(Math.Ceiling((double)commands.Count / (double)batchSize));
+            int batchTotal = (int)Math.Ceiling((double)commands.Count / batchSize);
 
             // Example: 25 commands with a batch size of 10 give Ceiling(2.5) = 3 batches of 10, 10
             // and 5. An empty list gives zero batches, so no request is made.

@@ -18,7 +18,7 @@ namespace MilaBex.Feature.Connector.Processors
         {
             // This check runs only after the chained constructor has already wrapped index in a
             // one-element array, so a null index first becomes a collection holding null.
-            Assert.ArgumentNotNull((object)index, nameof(index));
+            Assert.ArgumentNotNull(index, nameof(index));
 
             // Only this constructor sets Index; the collection constructors leave it null, so
             // callers that pass several indexes should read Indexes.
@@ -28,7 +28,7 @@ namespace MilaBex.Feature.Connector.Processors
         /// <summary>Initializes a new instance of the <see cref="T:MilaBex.Feature.Connector.Processors.MilaBexPopulateManagedSchemaArgs" /> class.</summary>
         /// <param name="indexes">The indexes.</param>
         public MilaBexPopulateManagedSchemaArgs(IReadOnlyCollection<ISearchIndex> indexes) :
-            this(indexes, ServiceProviderServiceExtensions.GetRequiredService<BaseIndexSchemaPopulateProgressReporter>(ServiceLocator.ServiceProvider))
+            this(indexes, ServiceLocator.ServiceProvider.GetRequiredService<BaseIndexSchemaPopulateProgressReporter>())
         {
         }
 
@@ -39,8 +39,8 @@ namespace MilaBex.Feature.Connector.Processors
   IReadOnlyCollection<ISearchIndex> indexes,
   BaseIndexSchemaPopulateProgressReporter progressReporter)
         {
-            Assert.ArgumentNotNull((object)indexes, nameof(indexes));
-            Assert.ArgumentNotNull((object)progressReporter, nameof(progressReporter));
+            Assert.ArgumentNotNull(indexes, nameof(indexes));
+            Assert.ArgumentNotNull(progressReporter, nameof(progressReporter));
 
             // The collection is stored as given, not copied.
             Indexes = indexes;

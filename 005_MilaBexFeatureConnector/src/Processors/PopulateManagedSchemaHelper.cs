@@ -13,7 +13,7 @@ namespace MilaBex.Feature.Connector.Processors
     {
         public static void UpdateIndexProgress(PopulateManagedSchemaArgs args, ISearchIndex index, string state)
         {
-            var prop = ((object)args).GetType().GetProperty("ProgressReporter", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            var prop = args.GetType().GetProperty("ProgressReporter", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             if (prop != null)
             {
                 var value = prop.GetValue(args);
@@ -34,7 +34,7 @@ namespace MilaBex.Feature.Connector.Processors
         public static void UpdateIndexProgress(PopulateManagedSchemaArgs args, ISearchIndex index, Exception exception)
         {
 
-            var prop = ((object)args).GetType().GetProperty("ProgressReporter", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            var prop = args.GetType().GetProperty("ProgressReporter", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             if (prop != null)
             {
                 var value = prop.GetValue(args);

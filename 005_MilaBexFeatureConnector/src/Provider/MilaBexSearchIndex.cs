@@ -266,10 +266,8 @@ namespace MilaBex.Feature.Connector.Provider
         /// <returns>Returns MilaBexUpdateContext</returns>
         private MilaBexUpdateContext CreateMilaBexUpdateContext()
         {
-            // Operations are resolved by Core, as in Init; the cast throws if the factory returns
-            // a different type.
-            ISolrOperationsEx<Dictionary<string, object>> solrOperations = (ISolrOperationsEx<Dictionary<string, object>>)SolrConnector.OperationsFactory.GetSolrOperations(this.Core);
-            return new MilaBexUpdateContext(this, solrOperations);
+            // Operations are resolved by Core, as in Init.
+            return new MilaBexUpdateContext(this, SolrConnector.OperationsFactory.GetSolrOperations(this.Core));
         }
 
         /// <summary>

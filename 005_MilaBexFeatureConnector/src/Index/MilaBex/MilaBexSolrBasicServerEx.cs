@@ -55,8 +55,7 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
             // The schema is requested as XML because the parser reads an XDocument. A reply that
             // is not XML throws from XDocument.Parse.
             var xml = connection.Get("/schema", new[] { new KeyValuePair<string, string>("wt", "xml") });
-            SolrSchema existingSchema = schemaParser.Parse(XDocument.Parse(xml));
-            return existingSchema;
+            return schemaParser.Parse(XDocument.Parse(xml));
         }
 
         /// <summary>
@@ -67,8 +66,7 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
         public SolrSchema GetSchema(string collection)
         {
             var xml = connection.Get("/schema", new[] { new KeyValuePair<string, string>("wt", "xml") });
-            SolrSchema existingSchema = schemaParser.Parse(XDocument.Parse(xml));
-            return existingSchema;
+            return schemaParser.Parse(XDocument.Parse(xml));
         }
 
         /// <summary>
@@ -107,8 +105,7 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
 
             // All elements go out in one request. Failures surface as exceptions from Execute, so
             // reaching the return means the call completed.
-            var command = new SchemaCommand(elements);
-            command.Execute(this.connection);
+            new SchemaCommand(elements).Execute(this.connection);
             return true;
         }
     }

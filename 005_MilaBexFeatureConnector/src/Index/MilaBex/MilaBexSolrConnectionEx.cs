@@ -123,8 +123,7 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
             {
                 // Empty pieces are dropped, so "user:" yields a single part and no basic auth is
                 // set.
-                string[] credentials = splitForPasswords[0].Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
-                return credentials;
+                return splitForPasswords[0].Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
             }
 
             return null;

@@ -149,7 +149,7 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
             CoreAdmin = solrFactory.CreateCoreAdmin(InnerConnection);
         }
 
-        internal virtual bool IsSolrLive(global::MilaBex.Feature.Connector.Index.Solr.ISolrHealthChecker healthChecker)
+        internal virtual bool IsSolrLive(ISolrHealthChecker healthChecker)
         {
             return healthChecker.IsSolrLive(true);
         }

@@ -36,12 +36,11 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
         public ISolrConnectionEx CreateConnection(string serverUrl)
         {
             // POST mode is always off here, so connections from this factory send GET requests.
-            var conn = new MilaBexSolrConnectionEx(serverUrl, false)
+            return new MilaBexSolrConnectionEx(serverUrl, false)
             {
                 Timeout = -1,
                 Cache = this.GetSolrCache()
             };
-            return conn;
         }
 
         /// <summary>
@@ -53,7 +52,7 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
         {
             // The basic server is wrapped with the locator's mapping manager and validator, which
             // convert between Solr documents and T.
-            return new Sitecore.ContentSearch.SolrNetExtension.Impl.SolrServerEx<T>(
+            return new SolrServerEx<T>(
                     this.CreateBasicServer(connection),
                     this.locator.MappingManager,
                     this.locator.MappingValidator);
@@ -102,7 +101,7 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
         /// Gets the solr cache.
         /// </summary>
         /// <returns>The solr cache object</returns>
-        private SolrNet.Impl.ISolrCache GetSolrCache()
+        private ISolrCache GetSolrCache()
         {
             // A NullCache stores nothing, so every Get reaches the server.
             return new NullCache();

@@ -105,8 +105,7 @@ namespace MilaBex.Feature.Connector.Index.MilaBex
         private ISolrOperationsEx<System.Collections.Generic.Dictionary<string, object>> CreateOperation(string core)
         {
             var connection = solrFactory.CreateConnection(Endpoint + "/" + core);
-            var solrOperations = solrFactory.CreateServer(connection);
-            return solrOperations;
+            return solrFactory.CreateServer(connection);
         }
     }
 }

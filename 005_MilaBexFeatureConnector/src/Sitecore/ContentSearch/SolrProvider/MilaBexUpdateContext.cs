@@ -37,10 +37,7 @@ namespace Sitecore.ContentSearch.SolrProvider
             // The leading minus negates the clause, so the delete matches every document whose
             // rebuildtimestamp_t differs from the current rebuild, i.e. everything not written by
             // this rebuild.
-            string rebuildTimestampValue = "-rebuildtimestamp_t:" + rebuildTimestamp;
-            var query = new SolrQuery(rebuildTimestampValue);
-
-            SolrOperations.Delete(query);
+            SolrOperations.Delete(new SolrQuery("-rebuildtimestamp_t:" + rebuildTimestamp));
             // Commit makes the delete visible to searchers; without it the stale documents remain
             // until a later commit.
             SolrOperations.Commit();
