@@ -121,9 +121,7 @@ namespace MilaBex.Foundation.Core.Configuration
             if (targetItem == null)
                 throw new MilaBexIndexNotFoundException(targetId.ToString());
 
-            MilaBexConfiguration config = ConvertMilaBexIndexItemToConfiguration(targetItem);
-
-            return config;
+            return ConvertMilaBexIndexItemToConfiguration(targetItem);
         }
 
         /// <summary>
@@ -149,9 +147,7 @@ namespace MilaBex.Foundation.Core.Configuration
                     throw new MilaBexIndexNotFoundException(indexCoreName);
             }
 
-            MilaBexConfiguration config = ConvertMilaBexIndexItemToConfiguration(indexItem);
-
-            return config;
+            return ConvertMilaBexIndexItemToConfiguration(indexItem);
         }
 
         /// <summary>
@@ -634,13 +630,13 @@ namespace MilaBex.Foundation.Core.Configuration
         /// </summary>
         private string GetMilaBexConnectorVersion()
         {
-            MilaBexConnectorVersion securityCheckModel;
+            MilaBexConnectorVersion connectorVersion;
             using (StreamReader reader = new StreamReader(m_MilaBexConnectorVersionConfigFilePath))
             {
                 string strConnectorVersion = reader.ReadToEnd();
-                securityCheckModel = JsonConvert.DeserializeObject<MilaBexConnectorVersion>(strConnectorVersion);
+                connectorVersion = JsonConvert.DeserializeObject<MilaBexConnectorVersion>(strConnectorVersion);
             }
-            return string.Format("{0}.{1}.{2}.{3}", securityCheckModel.Major, securityCheckModel.Minor, securityCheckModel.Patch, securityCheckModel.Revision);
+            return string.Format("{0}.{1}.{2}.{3}", connectorVersion.Major, connectorVersion.Minor, connectorVersion.Patch, connectorVersion.Revision);
         }
 
 

@@ -17,7 +17,6 @@ namespace MilaBex.Foundation.Core.Indexes
             // Index types are matched by class name only, so a renamed or subclassed type will not
             // be found.
             IEnumerable<ISearchIndex> searchableIndexes = ContentSearchManager.Indexes.Where(x => x.GetType().Name.Equals("MilaBexSearchIndex") || x.GetType().Name.Equals("SwitchOnRebuildMilaBexCloudSearchIndex"));
-            var item = new SitecoreIndexableItem(Context.Item);
             foreach (ISearchIndex searchableIndex in searchableIndexes)
             {
                 foreach (IProviderCrawler crawler in searchableIndex.Crawlers)

@@ -27,9 +27,9 @@ namespace MilaBex.Foundation.Core.Processors
                 args.HostedSearchPageUsername = result.Username;
                 if (!string.IsNullOrEmpty(args.HostedSearchPageUrl))
                 {
-                    string sampleViewFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content\\MilaBex\\SearchPage\\Index.cshtml");
+                    string sampleViewFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content\\MilaBex\\SearchPage\\Index.cshtml");
                     string viewFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Views\\MilaBexPage\\" + args.IndexCoreName + ".cshtml");
-                    string sampleViewHeadFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content\\MilaBex\\SearchPage\\Head.cshtml");
+                    string sampleViewHeadFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content\\MilaBex\\SearchPage\\Head.cshtml");
                     string viewHeadFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Views\\MilaBexPage\\Head\\" + args.IndexCoreName + ".cshtml");
                     try
                     {

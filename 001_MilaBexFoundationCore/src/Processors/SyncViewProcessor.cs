@@ -20,7 +20,7 @@ namespace MilaBex.Foundation.Core.Processors
         {
             if (!string.IsNullOrEmpty(args.IndexCoreName))
             {
-                string sampleViewFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content\\MilaBex\\SearchPage\\Index.cshtml");
+                string sampleViewFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content\\MilaBex\\SearchPage\\Index.cshtml");
                 string viewFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Views\\MilaBexPage\\" + args.IndexCoreName + ".cshtml");
                 string viewHeadFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Views\\MilaBexPage\\Head\\" + args.IndexCoreName + ".cshtml");
                 // Only refreshes views that already exist, so CreateSpecificViewForIndexProcessor

@@ -31,8 +31,7 @@ namespace MilaBex.Foundation.Core.Services
             var response = client.Execute(request);
             // Response status is not checked; an error body that does not fit the model gives
             // empty properties or an exception.
-            var modelResponse = JsonConvert.DeserializeObject<GetHostedSearchPageResponseModel>(response.Content);
-            return modelResponse;
+            return JsonConvert.DeserializeObject<GetHostedSearchPageResponseModel>(response.Content);
         }
 
         /// <summary>
@@ -99,8 +98,7 @@ namespace MilaBex.Foundation.Core.Services
             // MilaBexConfiguration.SearchAuthType.
             request.AddHeader("authorization", (indexIsShared ? "Token " : "Basic ") + authToken);
             var response = client.Execute(request);
-            SearchQueryResponseModel modelResponse = null;
-            modelResponse = JsonConvert.DeserializeObject<SearchQueryResponseModel>(response.Content);
+            SearchQueryResponseModel modelResponse = JsonConvert.DeserializeObject<SearchQueryResponseModel>(response.Content);
 
             var results = new Dictionary<string, string>();
             // Throws when the response has no metadata or no results list.
@@ -122,22 +120,21 @@ namespace MilaBex.Foundation.Core.Services
             var client = new RestClient(solrUrl + "/solr/admin/collections?action=CREATE&numShards=1&replicationFactor=1&maxShardsPerNode=1&name=" + indexCoreName + "&collection.configName=" + collectionConfig);
             var request = new RestRequest(Method.GET);
             request.AddHeader("authorization", "Basic " + basicToken);
-            var response = client.Execute(request);
+            client.Execute(request);
         }
         private void CreateSolrAlias(string solrUrl, string aliasName, string collectionName, string basicToken)
         {
             var client = new RestClient(solrUrl + "/solr/admin/collections?action=CREATEALIAS&name=" + aliasName + "&collections=" + collectionName);
             var request = new RestRequest(Method.GET);
             request.AddHeader("authorization", "Basic " + basicToken);
-            var response = client.Execute(request);
+            client.Execute(request);
         }
 
         private string BuildBasicToken(string username, string password)
         {
             // Basic credentials are "user:password" in ISO-8859-1, then Base64; "a" and "b" give
             // "YTpi".
-            string token = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
-            return token;
+            return Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
         }
 
 

@@ -20,7 +20,7 @@ namespace MilaBex.Foundation.Core.Sites
             string database = item.Database.Name;
             // Sites with an empty root path are left out because every item path would start with
             // an empty string and match them.
-            SiteInfo r = SiteContextFactory.Sites
+            return SiteContextFactory.Sites
                                             // ignore sites that are not include sites
                                             .Where(s =>
                                                 s.RootPath != "" &&
@@ -31,7 +31,6 @@ namespace MilaBex.Foundation.Core.Sites
                                             // apply most exact match only
                                             .OrderByDescending(s => s.RootPath.Length)
                                             .FirstOrDefault();
-            return r;
         }
     }
 }

@@ -60,15 +60,13 @@ namespace MilaBex.Feature.SearchPage.Services
             // KeyNotFoundException rather than returning null.
             var milaBexConfiguration = milaBexConfigurations[overrideCoreIndexName];
 
-            var model = new SearchPageModel
+            return new SearchPageModel
                             {
                                 MilaBexConfiguration = milaBexConfiguration,
                                 Language = currentPageLanguage,
                                 SearchModel = searchModel,
                                 ResultTemplateFields = resultTemplateFields
                             };
-
-            return model;
         }
     }
 }

@@ -36,16 +36,16 @@ namespace MilaBex.Feature.Installation.Controllers
 
             MilaBexConfigurations configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem();
 
-            var iModel = ConvertConfigsToModel(configuration);
+            var configurationsModel = ConvertConfigsToModel(configuration);
 
             if (models == null)
             {
                 models = ConvertConfigsToModels(configuration.Configs);
             }
 
-            iModel.Configs = models;
+            configurationsModel.Configs = models;
 
-            return View(iModel);
+            return View(configurationsModel);
         }
 
         public ActionResult Create(string searchAppName, string searchAppId, string account, string token, string isShared)
@@ -142,9 +142,9 @@ namespace MilaBex.Feature.Installation.Controllers
             var models = dictionary.Values.Select(ConvertConfigToModel).ToList();
             TempData["indexCores"] = models;
             var configurations = m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem();
-            var iModel = ConvertConfigsToModel(configurations);
-            iModel.Configs = models;
-            return View("Configuration", iModel);
+            var configurationsModel = ConvertConfigsToModel(configurations);
+            configurationsModel.Configs = models;
+            return View("Configuration", configurationsModel);
         }
 
         [HttpPost]
@@ -170,7 +170,7 @@ namespace MilaBex.Feature.Installation.Controllers
                         }
                     }
 
-                    var token = m_SearchAppServices.GetToken(configuration.SearchStudioUsername, configuration.SearchStudioPassword);
+                    m_SearchAppServices.GetToken(configuration.SearchStudioUsername, configuration.SearchStudioPassword);
 
                     m_MilaBexConfigurationHandler.SetMilaBexConfigurations(configDictionary.Values.ToList());
                 }
@@ -250,7 +250,7 @@ namespace MilaBex.Feature.Installation.Controllers
 
         private MilaBexConfigurationsModel ConvertConfigsToModel(MilaBexConfigurations configuration)
         {
-            var configModels = new MilaBexConfigurationsModel()
+            return new MilaBexConfigurationsModel()
             {
                 IsPackageActivated = configuration.IsPackageActivated,
                 SearchStudioUsername = configuration.SearchStudioUsername,
@@ -258,7 +258,6 @@ namespace MilaBex.Feature.Installation.Controllers
                 MilaBexConnectorForSitecoreVersion = configuration.MilaBexConnectorForSitecoreVersion,
                 Configs = ConvertConfigsToModels(configuration.Configs)
             };
-            return configModels;
         }
 
         private List<MilaBexConfigurationModel> ConvertConfigsToModels(List<MilaBexConfiguration> configurations)
@@ -488,8 +487,7 @@ namespace MilaBex.Feature.Installation.Controllers
         private string ExtractSolrHostname(string searchEndpoint)
         {
             var uri = new Uri(searchEndpoint);
-            var host = uri.Scheme + "://" + uri.Authority;
-            return host;
+            return uri.Scheme + "://" + uri.Authority;
         }
     }
 }

@@ -8,8 +8,8 @@ namespace MilaBex.Feature.SearchPage.SXA.Processors
 {
     public class CreateSXASpecificViewForIndexProcessor
     {
-        readonly MilaBex.Foundation.Core.Services.ISearchAppServices _searchAppServices = new SearchAppServices();
-        public void Process(MilaBex.Foundation.Core.Processors.CreateSpecificViewForIndexCorePipelineArgs args)
+        readonly ISearchAppServices _searchAppServices = new SearchAppServices();
+        public void Process(CreateSpecificViewForIndexCorePipelineArgs args)
         {
             if (!string.IsNullOrEmpty(args.IndexCoreName))
             {

@@ -9,7 +9,7 @@ namespace MilaBex.Feature.SearchPage.SXA.Processors
 {
     public class SyncSXAViewProcessor
     {
-        public void Process(MilaBex.Foundation.Core.Processors.SyncThemeEditorPipelineArgs args)
+        public void Process(SyncThemeEditorPipelineArgs args)
         {
             if (!string.IsNullOrEmpty(args.IndexCoreName))
             {
@@ -58,7 +58,7 @@ namespace MilaBex.Feature.SearchPage.SXA.Processors
 
             if (!String.IsNullOrEmpty(username))
             {
-                String encoded = System.Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
+                String encoded = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password));
                 request.AddHeader("authorization", "Basic " + encoded);
             }
 

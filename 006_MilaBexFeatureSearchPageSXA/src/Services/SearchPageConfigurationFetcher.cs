@@ -36,9 +36,7 @@ namespace MilaBex.Feature.SearchPage.SXA.Services
             var milaBexConfig = _configurationFetcher.GetMilaBexConfigurationFromSearchPageItem();
             string language = _languageFetcher.GetCurrentPageLanguage();
 
-            SearchPageModel searchPageModel = new SearchPageModel() { MilaBexConfiguration = milaBexConfig, Language = language, SearchModel = searchModel };
-
-            return searchPageModel;
+            return new SearchPageModel() { MilaBexConfiguration = milaBexConfig, Language = language, SearchModel = searchModel };
         }
     }
 }
