@@ -62,7 +62,7 @@ namespace MilaBex.Tests
             Assert.True(read.ResetDuringRebuild);
             Assert.False(read.IsSharedIndex);
 
-            MilaBexConfigurations all = handler.GetMilaBexConfigurationsFromSearchPageItem();
+            MilaBexConfigurations all = handler.GetMilaBexConfigurations();
             Assert.Equal("1.0.0.0", all.MilaBexConnectorForSitecoreVersion);
             Assert.Equal("core1", handler.GetMilaBexConfigurationsDictionaryLowercased().Keys.Single());
         }
@@ -95,7 +95,7 @@ namespace MilaBex.Tests
             handler.SetMilaBexConfigurations(new List<MilaBexConfiguration>());
             handler.SetSearchStudioCredentials("demo@example.com", "demo-password");
 
-            MilaBexConfigurations all = handler.GetMilaBexConfigurationsFromSearchPageItem();
+            MilaBexConfigurations all = handler.GetMilaBexConfigurations();
             Assert.Equal("demo@example.com", all.SearchStudioUsername);
             Assert.Equal("demo-password", all.SearchStudioPassword);
         }

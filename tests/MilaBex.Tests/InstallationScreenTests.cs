@@ -139,7 +139,7 @@ namespace MilaBex.Tests
             Assert.Equal(("MilaBex demo", "101", "demo-account", "analytics-key-101"), (saved.SearchAppName, saved.SearchAppId, saved.Account, saved.AnalyticsApiKey));
             Assert.Equal(("reader-password", "admin-password", "hosted-password", true), (saved.SolrPassword, saved.AdminSolrPassword, saved.HostedSearchPagePassword, saved.ResetDuringRebuild));
             Assert.Equal(new[] { "/sitecore/content/Home" }, Roots("milabexdemo"));
-            Assert.Equal("demo@example.com", handler.GetMilaBexConfigurationsFromSearchPageItem().SearchStudioUsername);
+            Assert.Equal("demo@example.com", handler.GetMilaBexConfigurations().SearchStudioUsername);
 
             var client = new WebClient { Headers = { ["Authorization"] = "Basic " + Basic("admin", "admin-password") } };
             JToken cluster = JToken.Parse(client.DownloadString("http://127.0.0.1/solr/admin/collections?action=CLUSTERSTATUS"))["cluster"];

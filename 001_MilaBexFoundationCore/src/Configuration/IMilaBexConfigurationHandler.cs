@@ -7,7 +7,7 @@ namespace MilaBex.Foundation.Core.Configuration
     /// </summary>
     public interface IMilaBexConfigurationHandler
     {
-        MilaBexConfigurations GetMilaBexConfigurationsFromSearchPageItem();
+        MilaBexConfigurations GetMilaBexConfigurations();
 
         MilaBexConfiguration GetMilaBexConfigurationFromSearchPageItem();
         MilaBexConfiguration GetMilaBexConfigurationFromIndexCoreName(string indexCoreName);

@@ -177,7 +177,7 @@ namespace MilaBex.Foundation.Core.Configuration
         /// Collects the configurations of all index items in the master database, together with the
         /// connector version and the account credentials.
         /// </summary>
-        public MilaBexConfigurations GetMilaBexConfigurationsFromSearchPageItem()
+        public MilaBexConfigurations GetMilaBexConfigurations()
         {
             MilaBexConfigurations models = new MilaBexConfigurations();
             models.Configs = new List<MilaBexConfiguration>();
@@ -254,7 +254,7 @@ namespace MilaBex.Foundation.Core.Configuration
         /// </summary>
         public Dictionary<string, MilaBexConfiguration> GetMilaBexConfigurationsDictionary()
         {
-            MilaBexConfigurations models = GetMilaBexConfigurationsFromSearchPageItem();
+            MilaBexConfigurations models = GetMilaBexConfigurations();
             Dictionary<string, MilaBexConfiguration> configDict = new Dictionary<string, MilaBexConfiguration>();
 
             foreach (MilaBexConfiguration config in models.Configs)
@@ -276,7 +276,7 @@ namespace MilaBex.Foundation.Core.Configuration
         /// </summary>
         public Dictionary<string, MilaBexConfiguration> GetMilaBexConfigurationsDictionaryLowercased()
         {
-            MilaBexConfigurations models = GetMilaBexConfigurationsFromSearchPageItem();
+            MilaBexConfigurations models = GetMilaBexConfigurations();
             Dictionary<string, MilaBexConfiguration> configDict = new Dictionary<string, MilaBexConfiguration>();
 
             foreach (MilaBexConfiguration config in models.Configs)
@@ -297,7 +297,7 @@ namespace MilaBex.Foundation.Core.Configuration
         /// </summary>
         public Dictionary<string, MilaBexConfiguration> GetMilaBexConfigurationsDictionaryByUrl()
         {
-            MilaBexConfigurations models = GetMilaBexConfigurationsFromSearchPageItem();
+            MilaBexConfigurations models = GetMilaBexConfigurations();
             Dictionary<string, MilaBexConfiguration> configDict = new Dictionary<string, MilaBexConfiguration>();
 
             foreach (MilaBexConfiguration config in models.Configs)

@@ -34,7 +34,7 @@ namespace MilaBex.Feature.Installation.Controllers
             if (models == null)
                 models = TempData["indexCores"] as List<MilaBexConfigurationModel>;
 
-            MilaBexConfigurations configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem();
+            MilaBexConfigurations configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurations();
 
             var configurationsModel = ConvertConfigsToModel(configuration);
 
@@ -68,7 +68,7 @@ namespace MilaBex.Feature.Installation.Controllers
 
         public ActionResult Edit(string core)
         {
-            var configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem();
+            var configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurations();
             var token = m_SearchAppServices.GetToken(configuration.SearchStudioUsername, configuration.SearchStudioPassword);
 
             var configDictionary = new Dictionary<string, MilaBexConfiguration>();
@@ -141,7 +141,7 @@ namespace MilaBex.Feature.Installation.Controllers
             }
             var models = dictionary.Values.Select(ConvertConfigToModel).ToList();
             TempData["indexCores"] = models;
-            var configurations = m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem();
+            var configurations = m_MilaBexConfigurationHandler.GetMilaBexConfigurations();
             var configurationsModel = ConvertConfigsToModel(configurations);
             configurationsModel.Configs = models;
             return View("Configuration", configurationsModel);
@@ -150,7 +150,7 @@ namespace MilaBex.Feature.Installation.Controllers
         [HttpPost]
         public ActionResult DeleteConfigurations(string indexCoreIds)
         {
-            var configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem();
+            var configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurations();
             var configDictionary = new Dictionary<string, MilaBexConfiguration>();
             foreach (var config in configuration.Configs)
             {
@@ -178,7 +178,7 @@ namespace MilaBex.Feature.Installation.Controllers
                 {
                     ModelState.AddModelError("error", e.Message);
                     ViewBag.SuccessMessage = string.Empty;
-                    return View("Configuration", ConvertConfigsToModel(m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem()));
+                    return View("Configuration", ConvertConfigsToModel(m_MilaBexConfigurationHandler.GetMilaBexConfigurations()));
                 }
             }
             var models = ConvertConfigsToModels(configDictionary.Values.ToList());
@@ -189,7 +189,7 @@ namespace MilaBex.Feature.Installation.Controllers
         [HttpPost]
         public ActionResult Create(CreateSearchIndexModel model)
         {
-            var configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurationsFromSearchPageItem();
+            var configuration = m_MilaBexConfigurationHandler.GetMilaBexConfigurations();
             try
             {
                 var response = GetSearchApp(model.SearchAppId, model.Account, model.Token);

@@ -14,12 +14,12 @@ namespace MilaBex.Feature.Connector.Crawler
     private T instance;
 
     public CachedLocatorInstance(IObjectLocator locator)
-      : this(locator, (string) null)
+      : this(locator, null)
     {
     }
 
     public CachedLocatorInstance(IObjectLocator locator, T instance)
-      : this(locator, (string) null, instance)
+      : this(locator, null, instance)
     {
     }
 

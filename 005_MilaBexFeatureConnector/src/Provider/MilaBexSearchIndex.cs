@@ -301,9 +301,8 @@ namespace MilaBex.Feature.Connector.Provider
         /// <exception cref="System.InvalidOperationException"></exception>
         protected override IClusterStateProvider GetClusterStateProvider()
         {
-            ISolrCloudConnector stateProvider = SolrConnector as ISolrCloudConnector;
-            // A connector that is not an ISolrCloudConnector fails the assertion before the null
-            // check below.
+            ISolrCloudConnector stateProvider = SolrConnector;
+            // A missing connector fails the assertion before the null check below.
             Assert.IsNotNull(stateProvider, "stateProvider");
             if (stateProvider?.CollectionStateReader == null)
                 throw new InvalidOperationException("The SolrConnector has no cluster state provider");
