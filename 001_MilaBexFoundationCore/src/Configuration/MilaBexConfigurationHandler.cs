@@ -369,8 +369,8 @@ namespace MilaBex.Foundation.Core.Configuration
                 // database out of date.
                 try
                 {
-                    Database master = Sitecore.Data.Database.GetDatabase("master");
-                    Database web = Sitecore.Data.Database.GetDatabase("web");
+                    Database master = Database.GetDatabase("master");
+                    Database web = Database.GetDatabase("web");
                     Language contextLanguage = Sitecore.Context.Language;
                     PublishOptions publishOptions =
                         new PublishOptions(
@@ -398,7 +398,7 @@ namespace MilaBex.Foundation.Core.Configuration
         {
             using (new SecurityDisabler())
             {
-                Database master = Sitecore.Data.Database.GetDatabase("master");
+                Database master = Database.GetDatabase("master");
                 // The path lookup uses the same prefix+name convention as
                 // GetIndexItemFromDatabase, so renaming the convention breaks both.
                 Item item = master.GetItem(milaBexIndexesFolder.Paths.FullPath + "/" + MILABEX_INDEX_ITEM_PREFIX + model.IndexCoreName);

@@ -39,8 +39,8 @@ namespace MilaBex.Feature.Installation.Models
                 return null;
             // The pattern is ".../solr/{IndexCoreName}/select"
             // Uses the same extraction pattern as in the Solr .NET Client
-            var IndexCoreNamePattern = "(?:\\/solr\\/)(.*)(?:\\/.*)";
-            var pattern = new Regex(IndexCoreNamePattern);
+            var indexCoreNamePattern = "(?:\\/solr\\/)(.*)(?:\\/.*)";
+            var pattern = new Regex(indexCoreNamePattern);
             var match = pattern.Match(_searchEndpoint);
 
             return match.Groups[1].Value;
@@ -56,8 +56,8 @@ namespace MilaBex.Feature.Installation.Models
                 return null;
             // The pattern is ".../{number}/{IndexCoreName}/emselect"
             // Uses different extraction pattern for shared indexes
-            var IndexCoreNamePattern = @"(?:\/[\d]+)(?:\/)(.*)(?=(\/emselect))";
-            var pattern = new Regex(IndexCoreNamePattern);
+            var indexCoreNamePattern = @"(?:\/[\d]+)(?:\/)(.*)(?=(\/emselect))";
+            var pattern = new Regex(indexCoreNamePattern);
             var match = pattern.Match(_searchEndpoint);
 
             return match.Groups[1].Value;
